@@ -922,7 +922,17 @@ namespace TyrantSuite.Tabs
             // after every write request, so its cost grows with the quantity.
             for (int i = 0; i < lenght; i++)
             {
-                dataFormatCont.Add(new responseDataFormat(startAdress + i, function));
+                // Each row is bound to the live slot of the table the server answers from, so it
+                // shows the value and an edit reaches that table.
+                int index = offset + i;
+
+                dataFormatCont.Add(cbFunction.SelectedIndex switch
+                {
+                    0 => new responseDataFormat(startAdress + i, function, coil, index),
+                    1 => new responseDataFormat(startAdress + i, function, input, index),
+                    2 => new responseDataFormat(startAdress + i, function, holdingReg, index),
+                    _ => new responseDataFormat(startAdress + i, function, inputReg, index)
+                });
             }
 
             foreach (responseDataFormat o in dataFormatCont)

@@ -13,10 +13,9 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
-using TyrantSDK.Services;
 using TyrantSuite.Class;
 using TyrantSuite.RTU_Server;
-using static TyrantSuite.Tabs.MosbusRTUServer;
+using static TyrantSuite.Tabs.ModbusRTUServer;
 
 using System.Windows;
 using System.Windows.Controls;

@@ -545,6 +545,22 @@ namespace TyrantSuite.Tabs
             message.Clear();
         }
 
+        private void btSaveLog_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.SaveFileDialog save = new Microsoft.Win32.SaveFileDialog
+            {
+                Filter = "Text file (*.txt)|*.txt",
+                FileName = tbFileName.Text
+            };
+            if (save.ShowDialog() == true)
+            {
+                // TextRange.Text yields plain text only, so the colours are not saved.
+                File.WriteAllText(save.FileName, new System.Windows.Documents.TextRange(
+                    rtbOut.Document.ContentStart,
+                    rtbOut.Document.ContentEnd).Text);
+            }
+        }
+
         #region Textbox event management
         private void tbIP_TextChanged(object sender, TextChangedEventArgs e)
         {

@@ -631,6 +631,24 @@ namespace TyrantSuite.Tabs
             messageServerInfo!.Clear();
         }
 
+        private void btSaveLog_Click(object sender, RoutedEventArgs e)
+        {
+            var save = new SaveFileDialog
+            {
+                Filter = "Text file (*.txt)|*.txt",
+                FileName = tbFileName.Text
+            };
+            if (save.ShowDialog() == true)
+            {
+                // TextRange.Text yields plain text only, so the colours are not saved. Received
+                // first, then sent, then the server info.
+                string received = new System.Windows.Documents.TextRange(rtbOutReceived.Document.ContentStart, rtbOutReceived.Document.ContentEnd).Text;
+                string sent = new System.Windows.Documents.TextRange(rtbOutSent.Document.ContentStart, rtbOutSent.Document.ContentEnd).Text;
+                string info = new System.Windows.Documents.TextRange(rtbInfo.Document.ContentStart, rtbInfo.Document.ContentEnd).Text;
+                File.WriteAllText(save.FileName, $"--- RECEIVED DATA ---{Environment.NewLine}{received}{Environment.NewLine}--- SENT DATA ---{Environment.NewLine}{sent}{Environment.NewLine}--- SERVER INFO ---{Environment.NewLine}{info}");
+            }
+        }
+
         /// <summary>
         /// An invalid port turns the box red and disables Listen. This is the only range check the
         /// port gets before Listen parses it.

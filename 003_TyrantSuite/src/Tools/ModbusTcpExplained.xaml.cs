@@ -84,7 +84,7 @@ namespace TyrantSuite.Tools
                 new TCPFunction(){field="Protocol Identifier HI",tcp="00"},
                 new TCPFunction(){field="Protocol Identifier LO",tcp="00"},
                 new TCPFunction(){field="Length HI",tcp="00"},
-                new TCPFunction(){field="Length LO",tcp="04"},
+                new TCPFunction(){field="Length LO",tcp="05"},
                 new TCPFunction(){field="Unit Identifier",tcp="04"},
                 new TCPFunction(){field="Function",tcp="01"},
                 new TCPFunction(){field="Byte Count",tcp="02"},
