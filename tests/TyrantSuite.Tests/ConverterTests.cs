@@ -4,7 +4,9 @@ using Xunit;
 namespace TyrantSuite.Tests
 {
     /// <summary>
-    /// The multi converter tool: format 0 is ASCII text, 1 hex, 2 binary, 9 Base64.
+    /// The multi converter tool: format 0 is ASCII text, 1 hex, 2 binary, 3 decimal, 4 octal,
+    /// 5 Roman numerals, 6 ROT13, 7 Caesar (shift 3), 8 Vigenère (key "key"), 9 Base64, then
+    /// the digests MD5, SHA-1 and SHA-256.
     /// </summary>
     public class ConverterTests
     {
@@ -13,6 +15,12 @@ namespace TyrantSuite.Tests
         [Theory]
         [InlineData(1, "48 69 21")]
         [InlineData(2, "01001000 01101001 00100001")]
+        [InlineData(3, "72 105 33")]
+        [InlineData(4, "110 151 41")]
+        [InlineData(5, "LXXII CV XXXIII")]
+        [InlineData(6, "Uv!")]
+        [InlineData(7, "Kl!")]
+        [InlineData(8, "Rm!")]
         public void TextConvertsToTheFormatAndBack(int format, string encoded)
         {
             Assert.Equal(encoded, c.Convert("Hi!", 0, format));
@@ -25,6 +33,15 @@ namespace TyrantSuite.Tests
             string encoded = c.Convert("Tyrant Suite ü", 0, 9);
 
             Assert.Equal("Tyrant Suite ü", c.Convert(encoded, 9, 0));
+        }
+
+        [Theory]
+        [InlineData(10, "5360706c803a759e3a9f2ca54a651950")]
+        [InlineData(11, "c0a0ad26a634840c67a210fefdda76577b03a111")]
+        [InlineData(12, "ca51ce1fb15acc6d69b8a5700256172fcc507e02073e6f19592e341bd6508ab8")]
+        public void DigestsAreLowerCaseHex(int format, string digest)
+        {
+            Assert.Equal(digest, c.Convert("Hi!", 0, format));
         }
 
         [Theory]
