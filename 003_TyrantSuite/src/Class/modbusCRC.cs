@@ -45,7 +45,7 @@ namespace TyrantSuite.Class
         /// </summary>
         public static bool IsValid(byte[] frame)
         {
-            if (frame == null || frame.Length < 3)
+            if (frame.Length < 3)
                 return false;
 
             ushort crc = Compute(frame, frame.Length - 2);
@@ -61,7 +61,7 @@ namespace TyrantSuite.Class
         /// </summary>
         public static string getCRC(string hex, bool inverted)
         {
-            string[] parts = (hex ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = hex.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 
             if (parts.Length == 0)
                 return string.Empty;
