@@ -6,7 +6,7 @@ namespace TyrantSuite.Tests
     public class FinsEndCodeTests
     {
         [Theory]
-        [InlineData(0x2203, "PLC in RUN/MONITOR mode")]
+        [InlineData(0x2203, "PLC in PROGRAM mode")]
         [InlineData(0x1234, "Unknown end code 0x1234")]
         public void DescribeGivesTheListedOrTheUnknownText(int code, string text)
         {

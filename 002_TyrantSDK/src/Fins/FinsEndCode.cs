@@ -10,17 +10,18 @@ namespace TyrantSDK.Fins
         private static readonly Dictionary<ushort, string> descriptions = new Dictionary<ushort, string>
         {
             { 0x0000, "Normal completion" },
+            { 0x0204, "Busy" },
             { 0x0205, "Response timeout" },
+            { 0x0401, "Undefined command" },
             { 0x1001, "Command too long" },
             { 0x1003, "Elements/data count mismatch" },
             { 0x1101, "Area classification missing" },
             { 0x1103, "Address range error" },
             { 0x1104, "Address range exceeded" },
             { 0x2101, "Read-only / write not possible" },
-            { 0x2203, "PLC in RUN/MONITOR mode" },
-            { 0x2204, "PLC in PROGRAM mode" },
-            { 0x2304, "Busy" },
-            { 0x4001, "Undefined command" },
+            { 0x2203, "PLC in PROGRAM mode" },
+            { 0x2205, "PLC in MONITOR mode" },
+            { 0x2206, "PLC in RUN mode" },
         };
 
         /// <summary>

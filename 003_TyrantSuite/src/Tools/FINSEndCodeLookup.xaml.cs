@@ -37,17 +37,18 @@ namespace TyrantSuite.Tools
             lvEndCodes.ItemsSource = new List<FinsEndCodeRow>
             {
                 new FinsEndCodeRow { Code = "0000", Description = "Normal completion" },
+                new FinsEndCodeRow { Code = "0204", Description = "Busy" },
                 new FinsEndCodeRow { Code = "0205", Description = "Response timeout" },
+                new FinsEndCodeRow { Code = "0401", Description = "Undefined command" },
                 new FinsEndCodeRow { Code = "1001", Description = "Command too long" },
                 new FinsEndCodeRow { Code = "1003", Description = "Elements/data count mismatch" },
                 new FinsEndCodeRow { Code = "1101", Description = "Area classification missing" },
                 new FinsEndCodeRow { Code = "1103", Description = "Address range error" },
                 new FinsEndCodeRow { Code = "1104", Description = "Address range exceeded" },
                 new FinsEndCodeRow { Code = "2101", Description = "Read-only / write not possible" },
-                new FinsEndCodeRow { Code = "2203", Description = "PLC in RUN/MONITOR mode" },
-                new FinsEndCodeRow { Code = "2204", Description = "PLC in PROGRAM mode" },
-                new FinsEndCodeRow { Code = "2304", Description = "Busy" },
-                new FinsEndCodeRow { Code = "4001", Description = "Undefined command" },
+                new FinsEndCodeRow { Code = "2203", Description = "PLC in PROGRAM mode" },
+                new FinsEndCodeRow { Code = "2205", Description = "PLC in MONITOR mode" },
+                new FinsEndCodeRow { Code = "2206", Description = "PLC in RUN mode" },
             };
         }
 

@@ -88,7 +88,7 @@ namespace TyrantSuite.Tools
                 new TCPFunction(){field="Unit Identifier",tcp="04"},
                 new TCPFunction(){field="Function",tcp="01"},
                 new TCPFunction(){field="Byte Count",tcp="02"},
-                new TCPFunction(){field="Data (Coils 7...10)",tcp="0A"},
+                new TCPFunction(){field="Data (Coils 17...10)",tcp="0A"},
                 new TCPFunction(){field="Data (Coils 27...20)",tcp="11"},
                 new TCPFunction(){field="Total Bytes",tcp="11"},
             };

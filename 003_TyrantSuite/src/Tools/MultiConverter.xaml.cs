@@ -19,12 +19,12 @@ namespace TyrantSuite.Tools
             "115 145 162 154 151 156",                          // 4  OCTAL
             "LXXVII CI CXIV CVIII CV CX",                       // 5  ROMAN
             "Zreyva",                                           // 6  REVERSE
-            "Ohuolq  (shift=3)",                                // 7  CAESAR
-            "Vsxpse  (key=key)",                                // 8  VIGENERE
+            "Phuolq  (shift=3)",                                // 7  CAESAR
+            "Wipvml  (key=key)",                                // 8  VIGENERE
             "TWVybGlu",                                         // 9  BASE64
             "51148471b778017b70ba6f85a452dd17",                 // 10 MD5
-            "a86a1c10b8bace2f0661d28aefbc39e8a9e4e8cf  (SHA-1)",  // 11 SHA1
-            "52e6b3e5f3b18a9d1f1e2e3c4a5b6d7e8f9a0b1c2d3e4f5a6b7c8d9e0f1a2b3  (SHA-256)", // 12 SHA256
+            "537d8ba2e150854fe9977b5a99ee189a07cdd6a7  (SHA-1)",  // 11 SHA1
+            "74e6fbb572af72246abf610d8e268ae53e6599972c571117503dc4537b982b69  (SHA-256)", // 12 SHA256
         };
 
         public multiConverter()

@@ -43,13 +43,16 @@ namespace TyrantSuite.Tools
             try
             {
                 // Each call passes one line per side, so only Lines[0] is read. No sub-pieces
-                // means the line has no word-level breakdown, and the old text is written whole in
-                // the plain style.
+                // means the line has no word-level breakdown, and it is written whole. A line only
+                // in the changed text has an imaginary old side with no text, so the new side's
+                // line is written in yellow with black lettering. A line only in the original is
+                // deleted and written in red. Any other line is written in the plain style.
                 if (model.OldText.Lines[0].SubPieces.Count == 0)
                 {
-                    var tr1 = new TextRange(rtbRemovalAddition.Document.ContentEnd, rtbRemovalAddition.Document.ContentEnd) { Text = model.OldText.Lines[0].Text };
-                    tr1.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(Colors.Transparent));
-                    tr1.ApplyPropertyValue(TextElement.ForegroundProperty, new SolidColorBrush(Colors.White));
+                    var lineType = model.OldText.Lines[0].Type;
+                    var tr1 = new TextRange(rtbRemovalAddition.Document.ContentEnd, rtbRemovalAddition.Document.ContentEnd) { Text = lineType == ChangeType.Imaginary ? model.NewText.Lines[0].Text : model.OldText.Lines[0].Text };
+                    tr1.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(lineType == ChangeType.Imaginary ? Colors.Yellow : lineType == ChangeType.Deleted ? Colors.Red : Colors.Transparent));
+                    tr1.ApplyPropertyValue(TextElement.ForegroundProperty, new SolidColorBrush(lineType == ChangeType.Imaginary ? Colors.Black : Colors.White));
                 }
                 else
                 {
@@ -72,6 +75,15 @@ namespace TyrantSuite.Tools
                             var tr = new TextRange(rtbRemovalAddition.Document.ContentEnd, rtbRemovalAddition.Document.ContentEnd) { Text = text };
                             tr.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(Colors.Red));
                             tr.ApplyPropertyValue(TextElement.ForegroundProperty, new SolidColorBrush(Colors.White));
+                            // The old side never marks a piece as inserted. A replaced word is
+                            // deleted here and inserted on the new side at the same index, so the
+                            // new word follows the old one in blue.
+                            if (model.NewText.Lines[0].SubPieces[i].Type == ChangeType.Inserted)
+                            {
+                                var tr2 = new TextRange(rtbRemovalAddition.Document.ContentEnd, rtbRemovalAddition.Document.ContentEnd) { Text = text1 };
+                                tr2.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(Colors.Blue));
+                                tr2.ApplyPropertyValue(TextElement.ForegroundProperty, new SolidColorBrush(Colors.White));
+                            }
                         }
                         else if (type == ChangeType.Inserted)
                         {

@@ -135,7 +135,7 @@ namespace TyrantSuite.Tools
                 },
                 new RTUfunction()
                 {
-                    field = "Data (Coils 7...10)",
+                    field = "Data (Coils 17...10)",
                     rtu = "0A"
                 },
                 new RTUfunction()
@@ -239,7 +239,7 @@ namespace TyrantSuite.Tools
                 },
                 new RTUfunction()
                 {
-                    field = "Data (Coils 27...20)",
+                    field = "Data (Inputs 27...20)",
                     rtu = "11"
                 },
                 new RTUfunction()
@@ -828,12 +828,12 @@ namespace TyrantSuite.Tools
                 },
                 new RTUfunction()
                 {
-                    field = "Quantity of Coils HI",
+                    field = "Quantity of Registers HI",
                     rtu = "00"
                 },
                 new RTUfunction()
                 {
-                    field = "Quantity of Coils LO",
+                    field = "Quantity of Registers LO",
                     rtu = "02"
                 },
                 new RTUfunction()
@@ -904,12 +904,12 @@ namespace TyrantSuite.Tools
                 },
                 new RTUfunction()
                 {
-                    field = "Quantity of Coils HI",
+                    field = "Quantity of Registers HI",
                     rtu = "00"
                 },
                 new RTUfunction()
                 {
-                    field = "Quantity of Coils LO",
+                    field = "Quantity of Registers LO",
                     rtu = "02"
                 },
                 new RTUfunction()
