@@ -27,12 +27,14 @@ namespace TyrantSuite.Tests
             Assert.Equal("Hi!", c.Convert(encoded, format, 0));
         }
 
-        [Fact]
-        public void Base64RoundTripsUtf8Text()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(9)]
+        public void HexAndBase64RoundTripUtf8Text(int format)
         {
-            string encoded = c.Convert("Tyrant Suite ü", 0, 9);
+            string encoded = c.Convert("Tyrant Suite ü €", 0, format);
 
-            Assert.Equal("Tyrant Suite ü", c.Convert(encoded, 9, 0));
+            Assert.Equal("Tyrant Suite ü €", c.Convert(encoded, format, 0));
         }
 
         [Theory]

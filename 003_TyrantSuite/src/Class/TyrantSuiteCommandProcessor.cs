@@ -314,11 +314,11 @@ namespace TyrantSuite.Class
                         return true;
 
                     case "GET_SCREEN_WIDTH":
-                        response = SystemParameters.PrimaryScreenWidth.ToString("0");
+                        response = GetSystemMetrics(SM_CXSCREEN).ToString();
                         return true;
 
                     case "GET_SCREEN_HEIGHT":
-                        response = SystemParameters.PrimaryScreenHeight.ToString("0");
+                        response = GetSystemMetrics(SM_CYSCREEN).ToString();
                         return true;
 
                     case "GET_SCREEN_DPI":
@@ -741,9 +741,16 @@ namespace TyrantSuite.Class
 
         private static string GetPrimaryScreenResolution()
         {
-            return SystemParameters.PrimaryScreenWidth.ToString("0") + "x" +
-                   SystemParameters.PrimaryScreenHeight.ToString("0");
+            return GetSystemMetrics(SM_CXSCREEN) + "x" + GetSystemMetrics(SM_CYSCREEN);
         }
+
+        // SystemParameters gives device-independent units, which are smaller than the pixel count
+        // when the display is scaled above 100 percent. GetSystemMetrics gives pixels.
+        private const int SM_CXSCREEN = 0;
+        private const int SM_CYSCREEN = 1;
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern int GetSystemMetrics(int nIndex);
 
         public static void RegisterRx(string value, int byteCount)
         {
@@ -924,12 +931,12 @@ namespace TyrantSuite.Class
             list.AddRange(GetLocalIps(AddressFamily.InterNetwork)
                 .Split('|')
                 .Select(x => x.Trim())
-                .Where(x => x.Length > 0));
+                .Where(x => x.Length > 0 && x != "N/A"));
 
             list.AddRange(GetLocalIps(AddressFamily.InterNetworkV6)
                 .Split('|')
                 .Select(x => x.Trim())
-                .Where(x => x.Length > 0));
+                .Where(x => x.Length > 0 && x != "N/A"));
 
             return list.Count == 0 ? "N/A" : string.Join(" | ", list);
         }

@@ -87,11 +87,11 @@ namespace TyrantSuite.Convers
         public string getHex(string ascii, bool space = false)
         {
             var result = new StringBuilder();
-            foreach (char c in ascii)
+            // One upper-case hex value per UTF-8 byte, e.g. "Hi" → "48 69" and "€" → "E2 82 AC",
+            // so every value has two digits and FromHex can read it back.
+            foreach (byte c in Encoding.UTF8.GetBytes(ascii))
             {
-                // One upper-case hex value per character, padded to two digits, e.g. "Hi" → "48
-                // 69".
-                result.Append($"{(int)c:X2}");
+                result.Append($"{c:X2}");
                 if (space)
                 { result.Append(' '); }
             }
@@ -223,12 +223,13 @@ namespace TyrantSuite.Convers
             // An odd digit count cannot form whole bytes and yields empty output.
             if (hex.Length % 2 != 0) return string.Empty;
             
-            var result = new StringBuilder();
+            // The bytes are read as UTF-8, matching getHex.
+            var result = new List<byte>();
             for (int i = 0; i < hex.Length; i += 2)
             {
-                result.Append((char)System.Convert.ToByte(hex.Substring(i, 2), 16));
+                result.Add(System.Convert.ToByte(hex.Substring(i, 2), 16));
             }
-            return result.ToString();
+            return Encoding.UTF8.GetString(result.ToArray());
         }
         public string FromBinary(string binary)
         {

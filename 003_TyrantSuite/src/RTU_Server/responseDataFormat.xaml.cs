@@ -118,7 +118,8 @@ namespace TyrantSuite.RTU_Server {
                 return false;
 
             foreach (char c in text) {
-                switch (cbFormat.SelectedIndex) {
+                // Where Boolean is offered it is the only item, at index 0, so it is found by name.
+                switch ((string)cbFormat.SelectedItem == "Boolean" ? 4 : cbFormat.SelectedIndex) {
                     case 0: // 16-bit unsigned integer
                         if (c < '0' || c > '9')
                             return false;
@@ -225,8 +226,9 @@ namespace TyrantSuite.RTU_Server {
             if (intArray == null) return;
             if (string.IsNullOrWhiteSpace(text)) return;
             // More than four hex digits cannot fit 16 bits, so the edit is ignored and the stored
-            // value is kept.
-            if (text.Length > 4) return;
+            // value is kept. Leading zeros are not counted, so a digit typed after the padded
+            // "0001" gives "0012".
+            if (text.TrimStart('0').Length > 4) return;
 
             if (!ushort.TryParse(
                     text,
@@ -321,7 +323,7 @@ namespace TyrantSuite.RTU_Server {
                         .Replace(" ", "")
                         .Trim();
 
-                    if (formatText.Length > 4)
+                    if (formatText.TrimStart('0').Length > 4)
                         return;
 
                     if (!ushort.TryParse(

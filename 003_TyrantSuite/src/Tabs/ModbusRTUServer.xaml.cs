@@ -141,9 +141,9 @@ namespace TyrantSuite.Tabs
                     tbRTUResponse.Document.ContentEnd).Text;
 
                 StringBuilder sbLog = new StringBuilder();
-                sbLog.AppendLine("----- SENT -----");
-                sbLog.AppendLine(request);
                 sbLog.AppendLine("----- RECEIVED -----");
+                sbLog.AppendLine(request);
+                sbLog.AppendLine("----- SENT -----");
                 sbLog.AppendLine(response);
 
                 System.IO.File.WriteAllText(_diag.FileName, sbLog.ToString());

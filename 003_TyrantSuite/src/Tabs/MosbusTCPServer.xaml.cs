@@ -471,7 +471,7 @@ namespace TyrantSuite.Tabs
         {
             try
             {
-                Ping ping = new Ping();
+                using Ping ping = new Ping();
                 PingReply reply = await ping.SendPingAsync(cbIP.Text, 1000);
 
                 if (reply.Status == IPStatus.Success)
@@ -601,9 +601,8 @@ namespace TyrantSuite.Tabs
                         $"Client connected: {client.Client.RemoteEndPoint}",
                         Brushes.Green);
 
-                    // Fire-and-forget: there is no limit on clients and they are not tracked, so
-                    // StopServer does not close sockets that are already connected. They end only
-                    // after their next read returns or fails.
+                    // Fire-and-forget: there is no limit on clients and they are not tracked.
+                    // StopServer cancels the token, and HandleClientAsync closes its client then.
                     _ = Task.Run(() => HandleClientAsync(client, token));
                 }
                 catch
@@ -622,6 +621,8 @@ namespace TyrantSuite.Tabs
             using (client)
             {
                 NetworkStream stream = client.GetStream();
+                // StopServer cancels the token; closing the client then ends a pending read.
+                using var stopRegistration = token.Register(client.Close);
 
                 // client.Connected only reflects the last I/O, so a peer that has gone is usually
                 // found when ReadExactAsync returns 0.

@@ -32,6 +32,8 @@ namespace TyrantSuite.Tabs
         private int selectedDataBits;
         private StopBits selectedStop;
         private string selectedPort = string.Empty;
+        // Read from tbResponse when the port opens; the box is read-only while it is open.
+        private int responseDelay;
 
         private readonly Dictionary<string, Parity> ParityValues = new()
         {
@@ -481,6 +483,7 @@ namespace TyrantSuite.Tabs
                 port.Handshake = GetSelectedHandshake();
                 port.ReadTimeout = Convert.ToInt32(tbTimeout.Text);
                 port.WriteTimeout = Convert.ToInt32(tbTimeout.Text);
+                responseDelay = Convert.ToInt32(tbResponse.Text);
                 // Subscribing before Open means bytes that arrive right after opening are not
                 // missed.
                 port.DataReceived += DataReceivedHandler;
@@ -603,13 +606,15 @@ namespace TyrantSuite.Tabs
         }
 
         /// <summary>
-        /// The red background marks an invalid value, and Open stays disabled while it is shown.
+        /// The red background marks an invalid value, and Open stays disabled while any box shows
+        /// it. The port refuses a write timeout of 0, so 0 is invalid in the timeout box.
         /// </summary>
         private void tbTimes_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox tb = (TextBox)sender;
+            bool timeoutValid = IsValidNumber(tbTimeout.Text) && Convert.ToInt32(tbTimeout.Text) > 0;
 
-            if (!IsValidNumber(tb.Text))
+            if (!IsValidNumber(tb.Text) || (tb == tbTimeout && !timeoutValid))
             {
                 tb.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 239, 122, 122));
                 btOpen.IsEnabled = false;
@@ -617,7 +622,8 @@ namespace TyrantSuite.Tabs
             else
             {
                 tb.ClearValue(TextBox.BackgroundProperty);
-                btOpen.IsEnabled = cbPortsCom.Items.Count > 0;
+                btOpen.IsEnabled = cbPortsCom.Items.Count > 0 && timeoutValid &&
+                    IsValidNumber(tbDelay.Text) && IsValidNumber(tbResponse.Text);
             }
         }
 
@@ -643,9 +649,9 @@ namespace TyrantSuite.Tabs
 
                 string receivedMessage = Encoding.UTF8.GetString(data);
 
-                // Invoke is synchronous, so the response delay below holds this thread too. The
-                // auto response is written only after the delay has elapsed.
-                Application.Current.Dispatcher.Invoke(() =>
+                // BeginInvoke does not wait for the UI thread, so a Close on the UI thread while
+                // data arrives cannot leave the two threads waiting on each other.
+                Application.Current.Dispatcher.BeginInvoke(() =>
                 {
                     messageReceived.setMessageCR(
                         $"RX ← {serialPort.PortName}  |  {data.Length} bytes",
@@ -672,12 +678,12 @@ namespace TyrantSuite.Tabs
                             new SolidColorBrush(System.Windows.Media.Colors.Blue),
                             false);
                     }
-
-                    int delay = Convert.ToInt32(tbResponse.Text);
-
-                    if (delay > 0)
-                        Thread.Sleep(delay);
                 });
+
+                // The response delay holds this receiving thread, not the window. The auto
+                // response is written only after it has elapsed.
+                if (responseDelay > 0)
+                    Thread.Sleep(responseDelay);
 
                 // The response is written on this receiving thread, using the port that raised the
                 // event.
@@ -687,7 +693,7 @@ namespace TyrantSuite.Tabs
 
                     string responseMessage = Encoding.UTF8.GetString(responseBytes);
 
-                    Application.Current.Dispatcher.Invoke(() =>
+                    Application.Current.Dispatcher.BeginInvoke(() =>
                     {
                         messageSent.setMessageCR(
                             $"TX → {serialPort.PortName}  |  Auto response  |  {responseBytes.Length} bytes",
@@ -723,7 +729,7 @@ namespace TyrantSuite.Tabs
                 // thread.
                 TyrantSuiteCommandProcessor.RegisterError(ex.Message);
 
-                Application.Current.Dispatcher.Invoke(() =>
+                Application.Current.Dispatcher.BeginInvoke(() =>
                 {
                     messageReceived.setMessageCR(
                         ex.Message,

@@ -68,7 +68,7 @@ namespace TyrantSuite.Tabs
             try
             {
 
-                Ping pingSender = new Ping();
+                using Ping pingSender = new Ping();
 
                 PingOptions options = new PingOptions();
                 // Usa TTL di default (128 per i pacchetti IP)
@@ -395,7 +395,6 @@ namespace TyrantSuite.Tabs
             Button btn = (Button)sender;
             ip = tbIP.Text;
             port = tbPort.Text;
-            var timerVal = int.Parse(tbTimeout.Text);
             if (client == null)
             {
 
@@ -428,6 +427,9 @@ namespace TyrantSuite.Tabs
             {
                 try
                 {
+                    // Parsed inside the try, so an empty or bad timeout box is reported like any
+                    // other connect failure.
+                    var timerVal = int.Parse(tbTimeout.Text);
                     message.setMessageCR("Connecting → " + ip + ":" + port, new SolidColorBrush(Colors.Yellow), false);
 
                     // This token only bounds the connect wait and is disposed when the try block

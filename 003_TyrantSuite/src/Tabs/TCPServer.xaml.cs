@@ -86,7 +86,7 @@ namespace TyrantSuite.Tabs
         {
             try
             {
-                var ping = new Ping();
+                using var ping = new Ping();
                 var options = new PingOptions();
                 const int timeout = 1000;
                 var reply = ping.Send(ipAddress, timeout, new byte[32], options);
@@ -148,8 +148,9 @@ namespace TyrantSuite.Tabs
                 return;
             }
 
-            // The lock covers only the empty check. Every connected client receives the same
-            // bytes.
+            // The lock covers the empty check and the copy, and each removal below takes it
+            // again. Every connected client receives the same bytes.
+            List<TcpClient> clients;
             lock (clientsLock)
             {
                 if (connectedClients.Count <= 0)
@@ -157,6 +158,7 @@ namespace TyrantSuite.Tabs
                     messageSent!.setMessageCR("There are no clients connected to the server " + ip + " : " + port, new SolidColorBrush(Colors.Red), false);
                     return;
                 }
+                clients = connectedClients.ToList();
             }
 
             var data = s;
@@ -164,7 +166,7 @@ namespace TyrantSuite.Tabs
 
             // Iterating over a copy lets clients be removed from connectedClients inside the loop
             // without breaking the enumerator.
-            foreach (var client in connectedClients.ToList())
+            foreach (var client in clients)
             {
                 try
                 {
@@ -192,7 +194,10 @@ namespace TyrantSuite.Tabs
                     if (client.Client.RemoteEndPoint is not IPEndPoint remoteEndpoint)
                     {
                         messageSent!.setMessageCR("Client endpoint is not available", new SolidColorBrush(Colors.Red), false);
-                        connectedClients.Remove(client);
+                        lock (clientsLock)
+                        {
+                            connectedClients.Remove(client);
+                        }
                         client.Close();
                         client.Dispose();
                         continue;
@@ -208,14 +213,20 @@ namespace TyrantSuite.Tabs
                 catch (IOException ioEx)
                 {
                     messageSent!.setMessageCR(ioEx.Message!, new SolidColorBrush(Colors.Red), false);
-                    connectedClients.Remove(client);
+                    lock (clientsLock)
+                    {
+                        connectedClients.Remove(client);
+                    }
                     client.Close();
                     client.Dispose();
                 }
                 catch (Exception ex)
                 {
                     messageSent!.setMessageCR(ex.Message!, new SolidColorBrush(Colors.Red), false);
-                    connectedClients.Remove(client);
+                    lock (clientsLock)
+                    {
+                        connectedClients.Remove(client);
+                    }
                     client.Close();
                     client.Dispose();
                 }
@@ -292,7 +303,10 @@ namespace TyrantSuite.Tabs
                     client.Dispose();
                 }
 
-                connectedClients.Clear();
+                lock (clientsLock)
+                {
+                    connectedClients.Clear();
+                }
                 clientData.Clear();
                 lvConnectedClients.ItemsSource = clientData;
                 btSocket.Content = "Listen";
@@ -315,19 +329,16 @@ namespace TyrantSuite.Tabs
                         return;
                     }
 
-                    // Only the listener object is created here. Start runs on the server thread,
-                    // so a bind failure such as a port already in use is raised there, not in this
-                    // catch.
+                    // Start runs here, so a bind failure such as a port already in use is raised in
+                    // this catch and the button stays on Listen.
                     server = new TcpListener(ipParse, portConnect);
+                    server.Start();
                     messageServerInfo!.setMessageCR($"Starting server on {ip}:{port}…", new SolidColorBrush(Colors.Yellow), false);
                     serverThread = new Thread(ServerThread)
                     {
                         IsBackground = true
                     };
                     serverThread.Start();
-                    // This line is logged before the background thread has bound the port. The
-                    // "Server started" line from ServerThread is the one that confirms Start
-                    // succeeded.
                     messageServerInfo!.setMessageCR($"Server listening on {ip}:{port}  |  Waiting for clients", new SolidColorBrush(Colors.Green), false);
                     disableControls(false);
                     btSocket.Content = "Close";
@@ -359,9 +370,6 @@ namespace TyrantSuite.Tabs
                 if (backgroundServer == null)
                     return;
 
-                backgroundServer.Start();
-
-                // This is logged only after Start returns, so it confirms the port was bound.
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     messageServerInfo!.setMessageCR($"Server started on {ip}:{port}  |  Ready to accept connections", new SolidColorBrush(Colors.Green), false);
@@ -370,7 +378,8 @@ namespace TyrantSuite.Tabs
                 while (server != null)
                 {
                     var client = backgroundServer.AcceptTcpClient();
-                    if (client.Client.RemoteEndPoint is not IPEndPoint remoteEndpoint)
+                    // A client accepted while the server stops is closed, not listed.
+                    if (server == null || client.Client.RemoteEndPoint is not IPEndPoint remoteEndpoint)
                     {
                         client.Close();
                         client.Dispose();
@@ -384,7 +393,6 @@ namespace TyrantSuite.Tabs
                     {
                         IsBackground = true
                     };
-                    clientThread.Start();
 
                     lock (clientsLock)
                     {
@@ -404,6 +412,10 @@ namespace TyrantSuite.Tabs
                         });
                         lvConnectedClients.ItemsSource = clientData;
                     });
+
+                    // Started only once the client is listed, so a client that disconnects at
+                    // once is removed from the list and the view, not left in them.
+                    clientThread.Start();
                 }
             }
             catch (SocketException)

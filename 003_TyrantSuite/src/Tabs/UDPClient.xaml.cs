@@ -329,6 +329,12 @@ namespace TyrantSuite.Tabs
                     // receive is pending.
                     break;
                 }
+                catch (SocketException ex) when (ex.SocketErrorCode == SocketError.ConnectionReset)
+                {
+                    // A reply sent to a closed port comes back as a reset on the next receive.
+                    // The listener itself is fine, so it goes on receiving.
+                    continue;
+                }
                 catch (SocketException)
                 {
                     break;
@@ -461,7 +467,7 @@ namespace TyrantSuite.Tabs
         {
             try
             {
-                Ping ping = new Ping();
+                using Ping ping = new Ping();
                 PingOptions pingOptions = new PingOptions();
                 int timeout = 1000;
                 byte[] buffer = new byte[32];

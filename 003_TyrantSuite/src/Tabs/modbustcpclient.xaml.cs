@@ -169,6 +169,11 @@ namespace TyrantSuite.Tabs
             if (isUpdatingRequestFields)
                 return;
 
+            // An emptied box is left empty while the user types the new number; Send reads it
+            // again and clamps it then.
+            if (((TextBox)sender).Text.Length == 0)
+                return;
+
             ReadRequestValues();
             UpdateInfo("Ready");
             BuildReceivedDataPreview();
@@ -841,7 +846,7 @@ namespace TyrantSuite.Tabs
         {
             try
             {
-                Ping p = new Ping();
+                using Ping p = new Ping();
                 // A timeout of 1000 ms. A failed ping is reported through Status; only exceptions
                 // such as an unresolvable host reach the catch.
                 PingReply r = await p.SendPingAsync(tbIP.Text, 1000);
@@ -886,6 +891,8 @@ namespace TyrantSuite.Tabs
             catch (Exception ex)
             {
                 isConnected = false;
+                tcpClient?.Close();
+                tcpClient = null;
                 AppendResponse("Connection error: " + ex.Message, Brushes.Red);
                 UpdateInfo("Disconnected");
             }
@@ -939,8 +946,10 @@ namespace TyrantSuite.Tabs
                 AppendRequest(GetRequestDescription(), Brushes.Green);
                 AppendRequest("TX: " + BytesToHex(request), Brushes.White);
 
-                // The await leaves the UI thread free. The send button stays enabled meanwhile, so
-                // a second click can start another exchange on the same stream.
+                // The await leaves the UI thread free. The request box is disabled meanwhile, so no
+                // second exchange starts on the same stream and the function, start and quantity
+                // that check and store the response stay those of the request.
+                gbRequest.IsEnabled = false;
                 byte[] response = await SendAndReceiveModbusFrame(request);
 
                 AppendResponse("RX: " + BytesToHex(response), Brushes.Pink);
@@ -954,6 +963,10 @@ namespace TyrantSuite.Tabs
             {
                 AppendResponse("Modbus error: " + ex.Message, Brushes.Red);
                 UpdateInfo("Error");
+            }
+            finally
+            {
+                gbRequest.IsEnabled = true;
             }
         }
 

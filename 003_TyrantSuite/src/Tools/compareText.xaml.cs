@@ -118,10 +118,11 @@ namespace TyrantSuite.Tools
 
         private void compare()
         {
-            // TrimEnd drops the trailing line break that a RichTextBox range always ends with, so
-            // it does not become an extra empty line.
-            var originalLines = new TextRange(rtbOriginalText.Document.ContentStart, rtbOriginalText.Document.ContentEnd).Text.TrimEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
-            var changedLines = new TextRange(rtbChangedText.Document.ContentStart, rtbChangedText.Document.ContentEnd).Text.TrimEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            // [..^1] drops the empty piece after the line break that a RichTextBox range always
+            // ends with, so it does not become an extra empty line. Trailing spaces and blank
+            // lines are kept and compared.
+            var originalLines = new TextRange(rtbOriginalText.Document.ContentStart, rtbOriginalText.Document.ContentEnd).Text.Split(new[] { Environment.NewLine }, StringSplitOptions.None)[..^1];
+            var changedLines = new TextRange(rtbChangedText.Document.ContentStart, rtbChangedText.Document.ContentEnd).Text.Split(new[] { Environment.NewLine }, StringSplitOptions.None)[..^1];
 
             // Output length follows the longer text. Comparing 3 lines against 5 gives 5 output
             // lines.
@@ -129,8 +130,8 @@ namespace TyrantSuite.Tools
 
             // The text is split a second time to get separate arrays for resizing, which leaves
             // originalLines and changedLines at their own lengths.
-            var originalPadded = new TextRange(rtbOriginalText.Document.ContentStart, rtbOriginalText.Document.ContentEnd).Text.TrimEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
-            var changedPadded = new TextRange(rtbChangedText.Document.ContentStart, rtbChangedText.Document.ContentEnd).Text.TrimEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            var originalPadded = new TextRange(rtbOriginalText.Document.ContentStart, rtbOriginalText.Document.ContentEnd).Text.Split(new[] { Environment.NewLine }, StringSplitOptions.None)[..^1];
+            var changedPadded = new TextRange(rtbChangedText.Document.ContentStart, rtbChangedText.Document.ContentEnd).Text.Split(new[] { Environment.NewLine }, StringSplitOptions.None)[..^1];
 
             // Growing an array fills the new slots with null. In the 3 against 5 case,
             // originalPadded gets two nulls at the end, and nullVerification turns them into "".

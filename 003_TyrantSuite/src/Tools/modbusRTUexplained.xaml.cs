@@ -894,12 +894,12 @@ namespace TyrantSuite.Tools
                 },
                 new RTUfunction()
                 {
-                    field = "Coil Address HI",
+                    field = "Starting Address HI",
                     rtu = "00"
                 },
                 new RTUfunction()
                 {
-                    field = "Coil Address LO",
+                    field = "Starting Address LO",
                     rtu = "01"
                 },
                 new RTUfunction()

@@ -62,6 +62,17 @@ namespace TyrantSuite.Tools
             //reverse the array
             Array.Reverse(chars);
 
+            //a character outside the basic plane is a surrogate pair, which the reverse leaves
+            //low-high: put each pair back in order
+            for (int i = 0; i + 1 < chars.Length; i++)
+            {
+                if (char.IsLowSurrogate(chars[i]) && char.IsHighSurrogate(chars[i + 1]))
+                {
+                    (chars[i], chars[i + 1]) = (chars[i + 1], chars[i]);
+                    i++;
+                }
+            }
+
             //create a string with the reverse array
             return new String(chars);
         }
