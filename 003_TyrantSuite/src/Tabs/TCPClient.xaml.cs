@@ -577,7 +577,7 @@ namespace TyrantSuite.Tabs
             else
             {
                 textBox.ClearValue(TextBox.BackgroundProperty);
-                btConnect.IsEnabled = true;
+                btConnect.IsEnabled = IsValidIP(tbIP.Text) && IsValidNumber(tbPort.Text) && IsValidNumber(tbTimeout.Text);
             }
         }
 
@@ -592,7 +592,7 @@ namespace TyrantSuite.Tabs
             else
             {
                 textBox.ClearValue(TextBox.BackgroundProperty);
-                btConnect.IsEnabled = true;
+                btConnect.IsEnabled = IsValidIP(tbIP.Text) && IsValidNumber(tbPort.Text) && IsValidNumber(tbTimeout.Text);
             }
         }
 
@@ -607,7 +607,7 @@ namespace TyrantSuite.Tabs
             else
             {
                 textBox.ClearValue(TextBox.BackgroundProperty);
-                btConnect.IsEnabled = true;
+                btConnect.IsEnabled = IsValidIP(tbIP.Text) && IsValidNumber(tbPort.Text) && IsValidNumber(tbTimeout.Text);
             }
         }
 
