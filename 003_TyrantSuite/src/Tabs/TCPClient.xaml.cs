@@ -354,6 +354,14 @@ namespace TyrantSuite.Tabs
             return regex.IsMatch(input);
         }
 
+        /// <summary>
+        /// Connect is enabled only while the IP, port and timeout boxes are all valid.
+        /// </summary>
+        private bool AreBoxesValid()
+        {
+            return IsValidIP(tbIP.Text) && IsValidNumber(tbPort.Text) && IsValidNumber(tbTimeout.Text);
+        }
+
         private bool IsValidNumber(string input)
         {
             // 1 to 5 digits with no leading zero, 1..99999. Used for both port and timeout, so a
@@ -577,7 +585,7 @@ namespace TyrantSuite.Tabs
             else
             {
                 textBox.ClearValue(TextBox.BackgroundProperty);
-                btConnect.IsEnabled = IsValidIP(tbIP.Text) && IsValidNumber(tbPort.Text) && IsValidNumber(tbTimeout.Text);
+                btConnect.IsEnabled = AreBoxesValid();
             }
         }
 
@@ -592,7 +600,7 @@ namespace TyrantSuite.Tabs
             else
             {
                 textBox.ClearValue(TextBox.BackgroundProperty);
-                btConnect.IsEnabled = IsValidIP(tbIP.Text) && IsValidNumber(tbPort.Text) && IsValidNumber(tbTimeout.Text);
+                btConnect.IsEnabled = AreBoxesValid();
             }
         }
 
@@ -607,7 +615,7 @@ namespace TyrantSuite.Tabs
             else
             {
                 textBox.ClearValue(TextBox.BackgroundProperty);
-                btConnect.IsEnabled = IsValidIP(tbIP.Text) && IsValidNumber(tbPort.Text) && IsValidNumber(tbTimeout.Text);
+                btConnect.IsEnabled = AreBoxesValid();
             }
         }
 
