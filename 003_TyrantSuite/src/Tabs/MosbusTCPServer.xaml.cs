@@ -41,14 +41,14 @@ namespace TyrantSuite.Tabs
         /// All four tables are indexed directly by the Modbus start address from the request, so
         /// they must stay ModbusDataSize long for IsValidDataRange to protect them.
         /// </summary>
-        private readonly bool[] coil = new bool[10000];
-        private readonly bool[] input = new bool[10000];
+        private readonly bool[] coil = new bool[ModbusDataSize];
+        private readonly bool[] input = new bool[ModbusDataSize];
         /// <summary>
         /// Registers are stored as int but sent as 16-bit values. Writes store 0..65535, and reads
         /// clamp anything outside that range.
         /// </summary>
-        private readonly int[] inputReg = new int[10000];
-        private readonly int[] holdingReg = new int[10000];
+        private readonly int[] inputReg = new int[ModbusDataSize];
+        private readonly int[] holdingReg = new int[ModbusDataSize];
         private TcpListener? tcpListener;
         private CancellationTokenSource? serverCancellationToken;
         private bool serverRunning = false;

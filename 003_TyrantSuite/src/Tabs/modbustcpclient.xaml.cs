@@ -36,10 +36,10 @@ namespace TyrantSuite.Tabs
         private Random rnd = new Random();
         private bool isConnected = false;
 
-        private bool[] coil = new bool[10000];
-        private bool[] input = new bool[10000];
-        private int[] inputReg = new int[10000];
-        private int[] holdingReg = new int[10000];
+        private bool[] coil = new bool[ModbusDataSize];
+        private bool[] input = new bool[ModbusDataSize];
+        private int[] inputReg = new int[ModbusDataSize];
+        private int[] holdingReg = new int[ModbusDataSize];
         private const int ModbusDataSize = 10000;
         private bool isUpdatingRequestFields = false;
 
