@@ -916,12 +916,10 @@ namespace TyrantSuite.Class
 
         private static string GetLocalIp()
         {
-            string localIp = GetLocalIps(AddressFamily.InterNetwork)
+            return GetLocalIps(AddressFamily.InterNetwork)
                 .Split('|')
                 .FirstOrDefault()?
                 .Trim() ?? "N/A";
-
-            return localIp;
         }
 
         private static string GetLocalIps()

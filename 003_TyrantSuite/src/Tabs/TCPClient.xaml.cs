@@ -464,8 +464,7 @@ namespace TyrantSuite.Tabs
                         stream = client.GetStream();
 
                         message.setMessageCR($"Connected to {ip}:{port}  |  Ready to send/receive", new SolidColorBrush(Colors.Green), false);
-                        Button b = (Button)sender;
-                        b.Content = "Disconnect";
+                        btn.Content = "Disconnect";
                         // A new source for each connection. The listener task runs alongside the
                         // UI and is not awaited here.
                         cancellationTokenSource = new CancellationTokenSource();

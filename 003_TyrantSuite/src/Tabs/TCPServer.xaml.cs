@@ -90,7 +90,7 @@ namespace TyrantSuite.Tabs
                 var options = new PingOptions();
                 const int timeout = 1000;
                 var reply = ping.Send(ipAddress, timeout, new byte[32], options);
-                return reply.Status == IPStatus.Success ? reply.RoundtripTime : (long?)null;
+                return reply.Status == IPStatus.Success ? reply.RoundtripTime : null;
             }
             catch (PingException)
             {
@@ -138,11 +138,11 @@ namespace TyrantSuite.Tabs
         }
 
         /// <summary>
-        /// Both telegram kinds share this handler, and s is the payload they raise.
+        /// Both telegram kinds share this handler, and data is the payload they raise.
         /// </summary>
-        private void TelegramSend_StringEvent(byte[] s, UserControl userControl)
+        private void TelegramSend_StringEvent(byte[] data, UserControl userControl)
         {
-            if (s == null || s.Length == 0)
+            if (data == null || data.Length == 0)
             {
                 messageSent!.setMessageCR("There is no data to send", new SolidColorBrush(Colors.Red), false);
                 return;
@@ -161,7 +161,6 @@ namespace TyrantSuite.Tabs
                 clients = connectedClients.ToList();
             }
 
-            var data = s;
             int dataLength = data.Length;
 
             // Iterating over a copy lets clients be removed from connectedClients inside the loop
@@ -204,15 +203,15 @@ namespace TyrantSuite.Tabs
                     }
 
                     messageSent!.setMessageCR($"TX → {remoteEndpoint}  |  {dataLength} bytes", new SolidColorBrush(Colors.Green), false);
-                    messageSent!.setMessageCR(Encoding.UTF8.GetString(data)!, new SolidColorBrush(Colors.White), false);
+                    messageSent!.setMessageCR(Encoding.UTF8.GetString(data), new SolidColorBrush(Colors.White), false);
                     if (cbToHex.IsChecked == true)
-                        messageSent!.setMessageCR(BitConverter.ToString(data)!, new SolidColorBrush(Colors.White), false);
+                        messageSent!.setMessageCR(BitConverter.ToString(data), new SolidColorBrush(Colors.White), false);
                     if (cbViewSent.IsChecked == true)
                         messageSent!.setMessageCR($"{dataLength} bytes", new SolidColorBrush(Colors.Blue), false);
                 }
                 catch (IOException ioEx)
                 {
-                    messageSent!.setMessageCR(ioEx.Message!, new SolidColorBrush(Colors.Red), false);
+                    messageSent!.setMessageCR(ioEx.Message, new SolidColorBrush(Colors.Red), false);
                     lock (clientsLock)
                     {
                         connectedClients.Remove(client);
@@ -222,7 +221,7 @@ namespace TyrantSuite.Tabs
                 }
                 catch (Exception ex)
                 {
-                    messageSent!.setMessageCR(ex.Message!, new SolidColorBrush(Colors.Red), false);
+                    messageSent!.setMessageCR(ex.Message, new SolidColorBrush(Colors.Red), false);
                     lock (clientsLock)
                     {
                         connectedClients.Remove(client);

@@ -133,7 +133,7 @@ namespace TyrantSuite.Tabs
                 );
 
                 messageSent.setMessageCR(
-                    System.Text.Encoding.UTF8.GetString(dataToSend) ?? "",
+                    System.Text.Encoding.UTF8.GetString(dataToSend),
                     new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White),
                     false
                 );
@@ -141,7 +141,7 @@ namespace TyrantSuite.Tabs
                 if (cbToHex.IsChecked == true)
                 {
                     messageSent.setMessageCR(
-                        BitConverter.ToString(dataToSend) ?? "",
+                        BitConverter.ToString(dataToSend),
                         new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White),
                         false
                     );
