@@ -165,14 +165,14 @@ namespace TyrantSuite.Tabs
         {
             ListView lv = (ListView)sender;
 
-            List<pin> WriteData = new List<pin>
+            List<pin> pins = new List<pin>
             {
                 new pin { con1 = 2, con2 = 3, function = "Rx ◄ Tx" },
                 new pin { con1 = 3, con2 = 2, function = "Tx ► Rx" },
                 new pin { con1 = 5, con2 = 5, function = "Signal Ground" }
             };
 
-            lv.ItemsSource = WriteData;
+            lv.ItemsSource = pins;
         }
 
         #endregion -------------------------------------------------------------
@@ -184,8 +184,8 @@ namespace TyrantSuite.Tabs
             // This blocks any keystroke that contains a non-digit, so only unsigned digits can be
             // typed. Pasted text does not go through this handler and is left to the
             // range-clamping parser.
-            var _text = new System.Text.RegularExpressions.Regex("[^0-9]+");
-            e.Handled = _text.IsMatch(e.Text);
+            var regex = new System.Text.RegularExpressions.Regex("[^0-9]+");
+            e.Handled = regex.IsMatch(e.Text);
         }
 
         #endregion -------------------------------------------------------------
@@ -220,9 +220,9 @@ namespace TyrantSuite.Tabs
             cbPortsCom.Items.Clear();
 
             // The names are sorted alphabetically, so COM10 comes before COM2.
-            foreach (string lp in SerialPort.GetPortNames().OrderBy(x => x))
+            foreach (string portName in SerialPort.GetPortNames().OrderBy(x => x))
             {
-                cbPortsCom.Items.Add(lp);
+                cbPortsCom.Items.Add(portName);
             }
 
             if (!string.IsNullOrWhiteSpace(oldPort) && cbPortsCom.Items.Contains(oldPort))

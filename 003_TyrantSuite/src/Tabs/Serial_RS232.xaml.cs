@@ -336,9 +336,9 @@ namespace TyrantSuite.Tabs
 
             combo.Items.Clear();
 
-            foreach (string addPor in ports)
+            foreach (string portName in ports)
             {
-                combo.Items.Add(addPor);
+                combo.Items.Add(portName);
             }
 
             if (combo.Items.Count > 0)

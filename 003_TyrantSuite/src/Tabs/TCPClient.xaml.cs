@@ -646,28 +646,28 @@ namespace TyrantSuite.Tabs
 
         private void lvWiring_Initialized(object sender, EventArgs e)
         {
-            ListView lvW = (ListView)sender;
-            List<pin> lvWiring = new List<pin>();
+            ListView lv = (ListView)sender;
+            List<pin> pins = new List<pin>();
             // Static wiring table built once when the list initialises. con1 equals con2 on every
             // row.
             pin? myPin = new pin() { con1 = 1, con2 = 1, colour = "White/Green", function = "Tx+" };
-            lvWiring.Add(myPin);
+            pins.Add(myPin);
             myPin = new pin() { con1 = 2, con2 = 2, colour = "Green", function = "Tx-" };
-            lvWiring.Add(myPin);
+            pins.Add(myPin);
             myPin = new pin() { con1 = 3, con2 = 3, colour = "White/Orange", function = "Rx+" };
-            lvWiring.Add(myPin);
+            pins.Add(myPin);
             myPin = new pin() { con1 = 4, con2 = 4, colour = "Blue", function = "BDD-" };
-            lvWiring.Add(myPin);
+            pins.Add(myPin);
             myPin = new pin() { con1 = 5, con2 = 5, colour = "White/Blue", function = "BDD+" };
-            lvWiring.Add(myPin);
+            pins.Add(myPin);
             myPin = new pin() { con1 = 6, con2 = 6, colour = "Orange", function = "Rx-" };
-            lvWiring.Add(myPin);
+            pins.Add(myPin);
             myPin = new pin() { con1 = 7, con2 = 7, colour = "White/Brown", function = "BDD+" };
-            lvWiring.Add(myPin);
+            pins.Add(myPin);
             myPin = new pin() { con1 = 8, con2 = 8, colour = "Brown", function = "BDD-" };
-            lvWiring.Add(myPin);
+            pins.Add(myPin);
 
-            lvW.ItemsSource = lvWiring;
+            lv.ItemsSource = pins;
         }
 
         private void btAddTelegram_Click(object sender, RoutedEventArgs e)
