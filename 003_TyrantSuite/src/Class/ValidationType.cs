@@ -2,7 +2,7 @@ using System;
 
 namespace TyrantSuite.Class
 {
-    // 1. Enum định nghĩa các kiểu validation
+    // Enum định nghĩa các kiểu validation
     public enum ValidationType
     {
         /// <summary>
