@@ -1,6 +1,3 @@
-using System.IO.Ports;
-using System.Net.Sockets;
-
 namespace TyrantSDK.Fins
 {
     /// <summary>
